@@ -1,0 +1,17 @@
+using System.Collections.Generic;
+
+namespace NewLoopPlus.Core;
+
+/// <summary>
+/// Immutable text key with English and Chinese wording; records compare by value.
+/// </summary>
+public sealed record TextEntry(string Key, string En, string Zh);
+
+/// <summary>
+/// A merit's grant for one effect: the effect key, the merit's own talent id and the field groups
+/// per tier (outer = tier index).
+/// </summary>
+public sealed record NlpGrant(
+    string Effect,
+    int TalentId,
+    IReadOnlyList<IReadOnlyList<FieldSet>> Levels);
