@@ -30,6 +30,17 @@ public sealed class EndRun
     /// be ended.</summary>
     public bool IsButtonShown => !IsEnding && _game.CanEndRun();
 
+    /// <summary>The player asks to end the run.</summary>
+    public void Ask() => throw new NotImplementedException();
+
+    /// <summary>The player confirms the end.</summary>
+    public void Confirm(float now) => throw new NotImplementedException();
+
+    /// <summary>Moves an end under way on.</summary>
+    public void Tick(float now)
+    {
+    }
+
     void Finish(string note)
     {
         // Clearing it ends the in-progress state, so the button can show again once the game
