@@ -3,7 +3,7 @@ using NewLoopPlus.Core;
 namespace NewLoopPlus.Adapters;
 
 /// <summary>The mod's page script in the game's web UI.</summary>
-internal sealed class WebPage(Action<string> log) : IRunPage
+internal sealed partial class WebPage(Action<string> log) : IRunPage
 {
     /// <summary>Runs the mod's page script in the game's web UI.</summary>
     public void Install()
@@ -17,10 +17,6 @@ internal sealed class WebPage(Action<string> log) : IRunPage
 
     /// <summary>Runs one script call in the page.</summary>
     public void Call(string script)
-    {
-    }
-
-    public void Show(ConfirmDialog dialog)
     {
     }
 
