@@ -43,6 +43,7 @@ internal static class TestGame
     /// <summary>Lets <paramref name="seconds"/> of frames pass, enough for every once-a-second check.</summary>
     public static void Frames(float seconds = 2.5f)
     {
+        _ = Game;
         for (var left = seconds; left > 0; left -= 0.5f) UnityEngine.Engine.Frame(0.5f);
     }
 

@@ -94,18 +94,19 @@ namespace BepInEx.Configuration
             foreach (var entry in changed) entry.Changed();
         }
 
+        /// <summary>Writes every entry; values in the file that nothing has bound yet are kept.</summary>
         public void Save()
         {
+            var bound = _entries.Select(entry => (entry.Section, entry.Key)).ToHashSet();
+            var kept = ReadFile().Where(value => !bound.Contains(value.Key))
+                .Select(value => (Section: value.Key.Item1, Key: value.Key.Item2, Lines: new[] { $"{value.Key.Item2} = {value.Value}" }));
+            var written = _entries.Select(entry => (entry.Section, entry.Key, Lines: entry.Description.Description.Split('\n')
+                .Select(line => "## " + line).Append($"{entry.Key} = {entry.Text}").ToArray()));
             var lines = new List<string>();
-            foreach (var section in _entries.GroupBy(entry => entry.Section))
+            foreach (var section in written.Concat(kept).GroupBy(entry => entry.Section))
             {
                 lines.Add($"[{section.Key}]");
-                foreach (var entry in section)
-                {
-                    lines.AddRange(entry.Description.Description.Split('\n').Select(line => "## " + line));
-                    lines.Add($"{entry.Key} = {entry.Text}");
-                    lines.Add("");
-                }
+                foreach (var entry in section) lines.AddRange(entry.Lines.Append(""));
             }
             File.WriteAllLines(ConfigFilePath, lines);
         }
