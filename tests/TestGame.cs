@@ -52,14 +52,7 @@ internal static class TestGame
     /// <summary>Sets a value in the config file and reloads it, as a player editing it in game would.</summary>
     public static void SetConfig(string section, string key, string value)
     {
-        var path = Game.Plugin!.Config.ConfigFilePath;
-        var current = "";
-        var lines = File.ReadAllLines(path).Select(line =>
-        {
-            if (line.StartsWith('[')) current = line.Trim('[', ']');
-            return current == section && line.StartsWith(key + " =") ? $"{key} = {value}" : line;
-        });
-        File.WriteAllLines(path, lines.ToList());
-        Game.Plugin.Config.Reload();
+        Game.SetConfig(section, key, value);
+        Game.Plugin!.Config.Reload();
     }
 }

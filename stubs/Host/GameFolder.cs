@@ -132,6 +132,19 @@ public sealed class GameFolder
         return world;
     }
 
+    /// <summary>Sets one entry in the mod's config file, as a user editing it would; a reload applies it.</summary>
+    public void SetConfig(string section, string key, string value)
+    {
+        var path = Plugin!.Config.ConfigFilePath;
+        var current = "";
+        var lines = System.IO.File.ReadAllLines(path).Select(line =>
+        {
+            if (line.StartsWith('[')) current = line.Trim('[', ']');
+            return current == section && line.StartsWith(key + " =") ? $"{key} = {value}" : line;
+        }).ToList();
+        System.IO.File.WriteAllLines(path, lines);
+    }
+
     private static Il2.Dictionary<int, T> ById<T>(IEnumerable<T> rows, Func<T, int> id)
     {
         var table = new Il2.Dictionary<int, T>();

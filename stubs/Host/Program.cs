@@ -70,7 +70,11 @@ public static class Program
                     Console.WriteLine($"time {UnityEngine.Time.unscaledTime:0.#} s");
                     break;
                 case "page": PageInbox.Post(rest); break;
-                case "set": SetConfig(rest); break;
+                case "set":
+                    var entry = rest.Split(' ', 3, StringSplitOptions.TrimEntries);
+                    game.SetConfig(entry[0], entry[1], entry[2]);
+                    Console.WriteLine($"{entry[0]}.{entry[1]} = {entry[2]} in the config file");
+                    break;
                 case "reload": game.Plugin!.Config.Reload(); Console.WriteLine("config file reloaded"); break;
                 case "lang": GameLanguage.Chinese = rest == "zh"; Console.WriteLine("language " + (GameLanguage.Chinese ? "zh" : "en")); break;
                 case "pause": World.IsPause = !World.IsPause; Console.WriteLine(World.IsPause ? "paused" : "running"); break;
@@ -133,21 +137,6 @@ public static class Program
 
         private void PrintBuffs() =>
             Console.WriteLine("leader buffs: " + string.Join(", ", Leader.Buffs.All.Select(b => $"{b.config.ID}x{b.BuffCount}")));
-
-        /// <summary>Sets one entry in the mod's config file, as a user editing it would; reload applies it.</summary>
-        private void SetConfig(string entry)
-        {
-            var parts = entry.Split(' ', 3, StringSplitOptions.TrimEntries);
-            var path = game.Plugin!.Config.ConfigFilePath;
-            var section = "";
-            var lines = File.ReadAllLines(path).Select(line =>
-            {
-                if (line.StartsWith('[')) section = line.Trim('[', ']');
-                return section == parts[0] && line.StartsWith(parts[1] + " =") ? $"{parts[1]} = {parts[2]}" : line;
-            }).ToList();
-            File.WriteAllLines(path, lines);
-            Console.WriteLine($"{parts[0]}.{parts[1]} = {parts[2]} in {Path.GetFileName(path)}");
-        }
 
         private void Show(string what)
         {
