@@ -121,6 +121,10 @@ public static class Program
                 case "salvage":
                     Console.WriteLine("salvage gives: " + string.Join(", ", World._SalvageManager.Salvage(Int()).Select(m => $"{m.Count}x {m.ItemId}")));
                     break;
+                case "skill":
+                    World._ProficiencyManager.SetSkillLevel(Int(), Int(1));
+                    Console.WriteLine($"skill {Int()} at level {World._ProficiencyManager.GetSkillLevel(Int())}");
+                    break;
                 case "new-run":
                     game.NewRun();
                     Console.WriteLine($"new run, day {World._GameTimeManager.GetDay()}, Planning Points {World._FaithManager.GetFaithPoint()}");
@@ -219,6 +223,7 @@ public static class Program
         loan-bonus LV, loan-tier T      the phone's loan bonus and a loan tier's
         exposure, travel VEHICLE        the exposure bonus and a vehicle's time coefficient
         salvage ITEM        one salvage click on an item
+        skill ID LEVEL      the leader's skill reaches LEVEL during the run
         new-run             a new run starts
         show talents|buffs|settings|save|world|log|claims|hooks|wind
         """;
