@@ -19,6 +19,6 @@ internal sealed partial class WebPage
     /// the call posts "noscript" itself, and the mod installs the script again. For example,
     /// "button(true, ...)" runs as window.nlpEndRun.button(true, ...).
     /// </summary>
-    void CallEndRun(string call) => PageScripts.Run(
+    void CallEndRun(string call) => Call(
         $"window.nlpEndRun ? window.nlpEndRun.{call} : window.slmodPost({JsText.Literal(PageCommand.Prefix + "noscript")})");
 }
