@@ -38,4 +38,22 @@ public class PointsTablesTests
         TestGame.Frames();
         Assert.Equal((0.1f, 20, 500, 0.1f, 20, 30, -10), Values());
     }
+
+    [Fact]
+    public void CrisisVeteranRaisesCrisisRewardsOnly()
+    {
+        TestGame.Save.TalentData.TalentLevelMap[5004] = 1;
+        try
+        {
+            TestGame.Frames();
+            // Level 1's share of 0.1 on top of a crisis multiplier of 1: 30 becomes 33.
+            Assert.Equal((0.1f, 20, 500, 0.1f, 20, 33, -10), Values());
+        }
+        finally
+        {
+            TestGame.Save.TalentData.TalentLevelMap.Remove(5004);
+        }
+        TestGame.Frames();
+        Assert.Equal((0.1f, 20, 500, 0.1f, 20, 30, -10), Values());
+    }
 }
