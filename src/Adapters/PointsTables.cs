@@ -57,7 +57,8 @@ internal sealed class PointsTables
             _rate.Rescale();
             _whole.Rescale();
             _events.Rescale();
-            if (veteran != _veteran) _log($"Crisis Veteran raises the crisis multiplier by {veteran:0.##%}");
+            if (veteran != _veteran)
+                _log(veteran > 0 ? $"Crisis Veteran raises the crisis multiplier by {veteran:0.##%}" : "Crisis Veteran no longer raises the crisis multiplier");
             _veteran = veteran;
         }
 
