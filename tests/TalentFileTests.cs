@@ -15,7 +15,7 @@ public class TalentFileTests
 
         Assert.True(File.Exists(Path.Combine(TestGame.Game.Dir, "BepInEx", "config", "NewLoopPlus.Talents.json")));
         Assert.Contains("wrote the default talents file", TestGame.Log);
-        Assert.DoesNotContain("was skipped", TestGame.Log);
+        Assert.DoesNotMatch("talents file: (?!enabled)", TestGame.Log);
         Assert.Equal(5017, config._Config_Talent_Dict[50173].TalentID);
         Assert.Equal("Interest", config.customCache.EnglishLanguageMap["NewLoopPlus_Talent_Name_50011"]);
         Assert.Equal("利息", config.customCache.ChineseLanguageMap["NewLoopPlus_Talent_Name_50011"]);
