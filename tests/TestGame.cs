@@ -55,4 +55,22 @@ internal static class TestGame
         Game.SetConfig(section, key, value);
         Game.Plugin!.Config.Reload();
     }
+
+    /// <summary>The save owns the talent at that level until the result is disposed.</summary>
+    public static IDisposable Own(int talentId, int level)
+    {
+        var levels = Save.TalentData.TalentLevelMap;
+        int? before = levels.TryGetValue(talentId, out var had) ? had : null;
+        levels[talentId] = level;
+        return new Undo(() =>
+        {
+            if (before is { } was) levels[talentId] = was;
+            else levels.Remove(talentId);
+        });
+    }
+
+    private sealed class Undo(Action undo) : IDisposable
+    {
+        public void Dispose() => undo();
+    }
 }

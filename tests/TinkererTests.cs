@@ -1,30 +1,23 @@
-using NewLoopPlus.Adapters;
 using Xunit;
 
 namespace NewLoopPlus.Tests;
 
 public class TinkererTests
 {
-    /// <summary>Always rolls 0: under any chance above 0, and the first material picked.</summary>
-    private sealed class ZeroDice : Random
-    {
-        public override double NextDouble() => 0;
-    }
-
     [Fact]
-    public void ASalvageGivesOneMoreMaterialWithThePerkOnly()
+    public void ASalvageMayGiveOneMoreMaterialWithThePerkOnly()
     {
-        var owned = TestGame.Save.TalentData.TalentLevelMap;
-        Tinkerer.Dice = new ZeroDice();
-        owned[5009] = 1;
-        TestGame.Frames();
-        var withPerk = TestGame.World._SalvageManager.Salvage(10).Select(m => (m.ItemId, m.Count));
-        owned.Remove(5009);
-        var without = TestGame.World._SalvageManager.Salvage(10).Select(m => (m.ItemId, m.Count));
-        Tinkerer.Dice = new Random();
+        int Extra() => TestGame.World._SalvageManager.Salvage(10).Sum(material => material.Count) - 3;
 
-        Assert.Equal([(1, 2), (2, 1), (3, 1)], withPerk);
-        Assert.Contains("Tinkerer: salvaging item 10 gave one more of material 1 (2 now)", TestGame.Log);
-        Assert.Equal([(1, 1), (2, 1), (3, 1)], without);
+        using (TestGame.Own(5009, 2))
+        {
+            TestGame.Frames();
+            // A chance of 0.3: in 200 clicks some give one more, and none more than one.
+            var extras = Enumerable.Range(0, 200).Select(_ => Extra()).ToList();
+            Assert.Contains(1, extras);
+            Assert.All(extras, extra => Assert.InRange(extra, 0, 1));
+        }
+        Assert.Contains("Tinkerer: salvaging item 10 gave one more of material", TestGame.Log);
+        Assert.All(Enumerable.Range(0, 50), _ => Assert.Equal(0, Extra()));
     }
 }

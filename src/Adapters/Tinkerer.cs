@@ -12,8 +12,7 @@ internal static class Tinkerer
 {
     private static PatchKit? _hooks;
     private static Action<string> _log = _ => { };
-    /// <summary>The rolls for the chance and the pick; a test may put in dice that always roll 0.</summary>
-    internal static Random Dice = new();
+    private static readonly Random Dice = new();
 
     public static void Apply(PatchKit hooks, Action<string> log)
     {
