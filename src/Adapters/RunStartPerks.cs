@@ -12,14 +12,15 @@ internal sealed class RunStartPerks(string muscleMemoryPath, Action<string> log)
 {
     private const float CheckSeconds = 1f;
 
-    /// <summary>The world last seen: a different one is a new run.</summary>
-    private BattleLogicWorld? _world;
+    /// <summary>The run's counter that marks it as paid; a new run starts its counters at 0, while
+    /// a run continued from a save keeps its mark and is not paid again.</summary>
+    private const string PaidKey = "nlp.runstart";
     /// <summary>What the file was last given, so it is written only when a level changed.</summary>
     private string? _written;
     private float _nextCheckAt;
 
     /// <summary>
-    /// Once a second. A new world is paid before its levels are kept, so the file still holds the
+    /// Once a second. A new run is paid before its levels are kept, so the file still holds the
     /// last run's levels when they are read: a run that ended at Strength 9 is read as 9, not as
     /// the new run's 1.
     /// </summary>
@@ -29,9 +30,9 @@ internal sealed class RunStartPerks(string muscleMemoryPath, Action<string> log)
         _nextCheckAt = now + CheckSeconds;
         var world = GameSingleton.Existing<BattleLogicWorld>();
         if (world == null) return;
-        if (world != _world)
+        if (GameCounter.GetCounter(PaidKey) == 0)
         {
-            _world = world;
+            GameCounter.SetCounter(PaidKey, 1);
             RaiseSkills(world._ProficiencyManager);
             MarkPosts(world._MapManager);
         }

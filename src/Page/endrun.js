@@ -25,7 +25,7 @@
 
   window.nlpEndRun = {
     button: function (shown, label) {
-      var el = box("nlp-endrun-button", "position:fixed;top:16px;right:16px;z-index:10000");
+      var el = box("nlp-endrun-button", "position:fixed;top:16px;left:16px;z-index:10000");
       el.replaceChildren(button(label, function () { send("ask"); }));
       el.style.display = shown ? "block" : "none";
     },

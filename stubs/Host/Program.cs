@@ -53,6 +53,7 @@ public static class Program
         private readonly AgentModel _drone = new();
         private readonly Il2.List<int> _cooldown = new();
         private Il2.List<int> _offer = new();
+        private bool _toldEnded;
 
         private BattleLogicWorld World => game.World;
         private LeadingRole Leader => World._AgentManager.GetLeadingRole()!;
@@ -136,7 +137,8 @@ public static class Program
                 case "show": Show(rest); break;
                 default: Console.WriteLine($"unknown command \"{words[0]}\"; help lists them"); break;
             }
-            if (game.Battle.Ended is { } ended) Console.WriteLine($"game over: {ended.Result}, leading role {ended.RoleConfigId}");
+            if (game.Battle.Ended is { } ended && !_toldEnded) Console.WriteLine($"game over: {ended.Result}, leading role {ended.RoleConfigId}");
+            _toldEnded = game.Battle.Ended is not null;
         }
 
         private void PrintBuffs() =>
