@@ -27,6 +27,7 @@ internal static class TestGame
             CostMultiplier = 0.5
             TalentCostOverrides = 1011:2, 2010:half, 1002:3
             """);
+        AppDomain.CurrentDomain.ProcessExit += (_, _) => Directory.Delete(dir, true);
         var game = GameFolder.Load(dir);
         game.Start();
         return game;
