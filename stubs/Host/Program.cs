@@ -81,8 +81,9 @@ public static class Program
                 case "pause": World.IsPause = !World.IsPause; Console.WriteLine(World.IsPause ? "paused" : "running"); break;
                 case "loop-open":
                     var before = World._FaithManager.GetFaithPoint();
-                    new Reducer_Web_RebirthUpgrade().RA_Open(new Ac_RebirthUpgrade_Open { OpenMode = rest.Length == 0 ? 0 : Int() });
-                    Console.WriteLine($"loop reward screen open: Planning Points {before} -> {World._FaithManager.GetFaithPoint()}");
+                    var screen = new Reducer_Web_RebirthUpgrade();
+                    screen.RA_Open(new Ac_RebirthUpgrade_Open { OpenMode = rest.Length == 0 ? 0 : Int() });
+                    Console.WriteLine($"loop reward screen open {screen.IsOpen}: Planning Points {before} -> {World._FaithManager.GetFaithPoint()}");
                     break;
                 case "offer":
                     _offer = World._SurvivalPlanningComponent.GetRandomSurvivalPlanIds(Int(), _cooldown, 0, 0);

@@ -5,18 +5,8 @@ using Sys = System.Collections.Generic;
 
 namespace Il2CppSystem
 {
-    public struct Nullable<T> where T : struct
-    {
-        public Nullable(T value)
-        {
-            Value = value;
-            HasValue = true;
-        }
-
-        public bool HasValue { get; }
-
-        public T Value { get; }
-    }
+    /// <summary>A value that may be absent; the mod only passes an absent one.</summary>
+    public struct Nullable<T> where T : struct;
 }
 
 namespace Il2CppSystem.Collections.Generic
