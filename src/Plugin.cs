@@ -124,13 +124,14 @@ public sealed partial class Plugin : BasePlugin
         ScaleTicker.Checks.Add(new TalentTables(talents, tab, log, EndlessRewardsSetting.On).Tick);
         ScaleTicker.Checks.Add(new RunStartPerks(Path.Combine(Paths.ConfigPath, MuscleMemoryFileName), log).Tick);
         ScaleTicker.Checks.Add(new PerkTables(log).Tick);
-        ScaleTicker.Checks.Add(UninstallPrep.Tick);
         if (reinforceGroups.Count > 0)
             ScaleTicker.Checks.Add(new DoorWindowReinforcement(reinforceGroups, log).Tick);
         if (costs.ChangesAnything)
             ScaleTicker.Checks.Add(new TalentCosts(costs, log).Tick);
         else
             log("loop reward costs are the game's");
+        // After the costs, so a refund in the frame the tables load reads the scaled price.
+        ScaleTicker.Checks.Add(UninstallPrep.Tick);
         ScaleTicker.Log = log;
         AddComponent<ScaleTicker>();
     }

@@ -1,5 +1,6 @@
 using GameCore.HotUpdate;
 using GameCore.HotUpdate.Menu;
+using System.Diagnostics;
 using Xunit;
 
 namespace NewLoopPlus.Tests;
@@ -49,6 +50,34 @@ public class UninstallPrepTests
         {
             TestGame.SetConfig("Uninstall", "UninstallPrep", "false");
             TestGame.Game.Saves.gameSave = original;
+        }
+    }
+
+    [Fact]
+    public void OnAtStartRefundsTheScaledCost()
+    {
+        // A start of its own, from the host: the shared game started with the setting off.
+        var dir = Path.Combine(Path.GetTempPath(), "nlp-uninstall-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(Path.Combine(dir, "BepInEx", "config"));
+        try
+        {
+            var game = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "sample", "game.json"));
+            File.WriteAllText(Path.Combine(dir, "game.json"), game.Replace("\"1011\": 3", "\"1011\": 5"));
+            File.WriteAllText(Path.Combine(dir, "BepInEx", "config", Plugin.Guid + ".cfg"),
+                "[Costs]\nCostMultiplier = 0.5\n[Uninstall]\nUninstallPrep = true\n");
+            var host = Process.Start(new ProcessStartInfo("dotnet", [Path.Combine(AppContext.BaseDirectory, "Host.dll"), dir])
+                { RedirectStandardInput = true, RedirectStandardOutput = true })!;
+            host.StandardInput.Write("frames 3\n");
+            host.StandardInput.Close();
+            host.StandardOutput.ReadToEnd();
+            host.WaitForExit();
+
+            // Levels 4 and 5 cost 250 and 300 at the game's price.
+            Assert.Contains("uninstall prep: 275 Planning Points refunded", File.ReadAllText(Path.Combine(dir, "BepInEx", "new-loop-plus.log")));
+        }
+        finally
+        {
+            Directory.Delete(dir, true);
         }
     }
 }
