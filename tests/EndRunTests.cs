@@ -19,7 +19,17 @@ public class EndRunTests
         var scripts = string.Join("\n", PageScripts.Take());
         Assert.Contains("button(true, \"End Run\")", scripts);
         // The sample: survival 400 x 0.1 = 40, no crises, days 3 - 1 = 2 x 20 = 40.
-        Assert.Contains("You will get 80 Planning Points: 40 from survival points, 0 from crises and 40 from days survived.", scripts);
+        const string preview = "You will get 80 Planning Points: 40 from survival points, 0 from crises and 40 from days survived.";
+        Assert.Contains(preview, scripts);
+
+        // Faith settled with all three stages recorded, in any order: the stages are indices, so
+        // the survival part stays 40.
+        var run = TestGame.Save.CurSave!;
+        (run.IsFaithSettled, run.SettledStages) = (true, [2, 0, 1]);
+        PageInbox.Post("slmod|newloopplus|ask");
+        TestGame.Frames(0.5f);
+        (run.IsFaithSettled, run.SettledStages) = (false, []);
+        Assert.Contains(preview, string.Join("\n", PageScripts.Take()));
 
         PageInbox.Post("slmod|newloopplus|end");
         TestGame.Frames(1);

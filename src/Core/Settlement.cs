@@ -15,8 +15,8 @@ public static class Settlement
     public static PointsPreview Preview(SettleInputs inputs)
     {
         var converted = ConvertedSurvival(inputs);
-        // Once faith is settled, only the part not yet paid is previewed, floored at 0. For
-        // example, converted 10 with first stage 4 gives 6.
+        // Once faith is settled, the survival part is previewed only when all three stages are
+        // recorded. For example, converted 10 with stages 2, 0 and 1 gives 10; with stages 0 and 1, 0.
         if (inputs.IsFaithSettled)
             converted = Math.Max(0, converted - AlreadyConverted(inputs, converted));
         return new PointsPreview(converted, inputs.CrisisPoints, RecordPart(inputs));
@@ -29,9 +29,9 @@ public static class Settlement
     private static int AlreadyConverted(SettleInputs inputs, int converted)
     {
         var stages = inputs.SettledStages;
-        // With fewer than three stages recorded, everything counts as already paid, so the
-        // survival part becomes 0.
-        return stages is null || stages.Count < SettledStageCount ? converted : stages[0];
+        // The stages are indices, not points. With fewer than three stages recorded, everything
+        // counts as already paid, so the survival part becomes 0; with all three, nothing does.
+        return stages is null || stages.Count < SettledStageCount ? converted : 0;
     }
 
     /// <summary>每多活一天多给一份，和折算结算并行，不看 LastDay。</summary>

@@ -89,10 +89,15 @@ public sealed record TalentPlan(
             {
                 var noun = table == Table.Effect ? "effect" : "buff";
                 // Exists also sees rows made earlier in this file, so a copyFrom may only name an
-                // entry listed before it.
+                // entry listed before it, and a copy may not take an id the game or an earlier entry has.
                 if (entry.CopyFrom is { } from && !Exists(table, from))
                 {
                     Problems.Add($"{noun} {entry.Id} was skipped: copyFrom {from} is not a {noun} the game has");
+                    continue;
+                }
+                if (entry.CopyFrom is not null && Exists(table, entry.Id))
+                {
+                    Problems.Add($"{noun} {entry.Id} was skipped: a copyFrom makes a new {noun}, and {entry.Id} is already in use");
                     continue;
                 }
                 if (entry.CopyFrom is null && !Exists(table, entry.Id))
