@@ -96,7 +96,7 @@ public sealed partial class Plugin : BasePlugin
             // A false result is logged as Wind Power being too old. Any exception is caught so a
             // failed link never stops Load.
             if (WindLink.Add(AppDomain.CurrentDomain.GetAssemblies(), "New Loop Plus",
-                () => WindLink.Multiplier(Perks.Share("wind-power"))))
+                () => WindLink.Multiplier(Perks.Share(NlpEffect.WindPower))))
             {
                 log("wind talents work with Wind Power's turbines");
                 return true;

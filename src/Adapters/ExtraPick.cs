@@ -88,7 +88,7 @@ static class ExtraPick
     {
         // With no extra-pick level, no result list, or no groups for the day, the game's offer is
         // left as it was.
-        var extra = Perks.Whole("extra-pick");
+        var extra = Perks.Whole(NlpEffect.ExtraPick);
         if (extra <= 0 || planning is null || offered is null || DayGroups(day) is not { } groups)
         {
             return;

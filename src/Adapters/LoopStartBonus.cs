@@ -70,8 +70,8 @@ internal static class LoopStartBonus
     private static List<Payment> PaymentsDue(GameSaveManager saves, FaithManager faith)
     {
         var due = new List<Payment>();
-        int interest = faith == null ? 0 : LoopPerks.Interest(faith.GetFaithPoint(), Perks.Share("interest"));
-        int floor = Perks.Whole("safety-net");
+        int interest = faith == null ? 0 : LoopPerks.Interest(faith.GetFaithPoint(), Perks.Share(NlpEffect.Interest));
+        int floor = Perks.Whole(NlpEffect.SafetyNet);
         var lastRun = saves.gameSave?.CurSave;
         // Needs both a positive floor and a save for the run just left, else nothing is owed.
         int safetyNet = floor > 0 && lastRun != null

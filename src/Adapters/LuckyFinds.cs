@@ -28,7 +28,7 @@ internal static class LuckyFinds
     {
         try
         {
-            double chance = Perks.Share("lucky-finds");
+            double chance = Perks.Share(NlpEffect.LuckyFinds);
             if (chance <= 0) return;
             // Assigned last, so a throw inside LuckyCopies leaves the game's roll in place.
             __result = LoopPerks.LuckyCopies(__result, __0, chance, Dice.NextDouble());

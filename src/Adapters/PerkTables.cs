@@ -48,14 +48,14 @@ internal sealed class PerkTables
         // bonus and its IntValue1 the multi-pot levels sooner. Shares are rounded to 4 places so
         // float noise is not taken as a change: 0.15000001 and 0.15 both become 0.15.
         var amounts = new Amounts(
-            Perks.Whole("drone-pilot"),
-            Perks.Whole("family-recipe"),
-            (int)Math.Round(Perks.Value("family-recipe", "IntValue1")),
-            Perks.Whole("good-neighbor"),
-            Math.Round(Perks.Share("vehicle-discount"), 4),
-            Perks.Whole("max-exposure"),
-            Math.Round(Perks.Share("travel-time"), 4),
-            Math.Round(Perks.Share("drone-speed"), 4));
+            Perks.Whole(NlpEffect.DronePilot),
+            Perks.Whole(NlpEffect.FamilyRecipe),
+            (int)Math.Round(Perks.Value(NlpEffect.FamilyRecipe, NlpPerks.SecondWhole)),
+            Perks.Whole(NlpEffect.GoodNeighbor),
+            Math.Round(Perks.Share(NlpEffect.VehicleDiscount), 4),
+            Perks.Whole(NlpEffect.MaxExposure),
+            Math.Round(Perks.Share(NlpEffect.TravelTime), 4),
+            Math.Round(Perks.Share(NlpEffect.DroneSpeed), 4));
 
         if (amounts != _amounts)
         {
@@ -150,9 +150,9 @@ internal sealed class PerkTables
         return _multiPot.Scaled(key);
     }
 
-    private static bool IsAnyOffered() => Perks.IsOffered("family-recipe") || Perks.IsOffered("drone-pilot") ||
-        Perks.IsOffered("good-neighbor") || Perks.IsOffered("vehicle-discount") ||
-        Perks.IsOffered("max-exposure") || Perks.IsOffered("travel-time") || Perks.IsOffered("drone-speed");
+    private static bool IsAnyOffered() => Perks.IsOffered(NlpEffect.FamilyRecipe) || Perks.IsOffered(NlpEffect.DronePilot) ||
+        Perks.IsOffered(NlpEffect.GoodNeighbor) || Perks.IsOffered(NlpEffect.VehicleDiscount) ||
+        Perks.IsOffered(NlpEffect.MaxExposure) || Perks.IsOffered(NlpEffect.TravelTime) || Perks.IsOffered(NlpEffect.DroneSpeed);
 
     /// <summary>Scales a whole-number setting by the perk it belongs to: the drone trip,
     /// the affinity per basket, else the cooking quality bonus.</summary>

@@ -43,7 +43,7 @@ internal static class Perks
     }
 
     /// <summary>IntValue0/FloatValue0 of the grant.</summary>
-    public static int Whole(string effect) => (int)Math.Round(Value(effect, "IntValue0"));
+    public static int Whole(string effect) => (int)Math.Round(Value(effect, NlpPerks.Whole));
 
-    public static double Share(string effect) => Value(effect, "FloatValue0");
+    public static double Share(string effect) => Value(effect, NlpPerks.Share);
 }

@@ -48,7 +48,7 @@ internal sealed class PointsTables
 
         // Rounded to 4 places so float noise is not taken as a change. For example, Crisis
         // Veteran's 0.25 with a crisis setting of 2 scales crisis rewards by 2.5.
-        var veteran = Math.Round(Perks.Share("crisis-veteran"), 4);
+        var veteran = Math.Round(Perks.Share(NlpEffect.CrisisVeteran), 4);
         var applied = _chosen.WithCrisisBonus(veteran);
         if (applied != _applied)
         {

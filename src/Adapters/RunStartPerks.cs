@@ -45,7 +45,7 @@ internal sealed class RunStartPerks(string muscleMemoryPath, Action<string> log)
     /// </summary>
     private void RaiseSkills(ProficiencyManager skills)
     {
-        double share = Perks.Share("muscle-memory");
+        double share = Perks.Share(NlpEffect.MuscleMemory);
         if (share <= 0 || !File.Exists(muscleMemoryPath)) return;
         var raised = 0;
         foreach (var (skill, last) in MuscleMemory.Parse(File.ReadAllText(muscleMemoryPath)))
@@ -71,7 +71,7 @@ internal sealed class RunStartPerks(string muscleMemoryPath, Action<string> log)
     /// <summary>The trading posts not held yet are unlocked, up to the perk's count, in loop order.</summary>
     private void MarkPosts(MapManager map)
     {
-        int count = Perks.Whole("scouts-notes");
+        int count = Perks.Whole(NlpEffect.ScoutsNotes);
         var save = GameSingleton.Existing<GameSaveManager>()?.gameSave;
         if (count <= 0 || save == null) return;
         var tags = LoopPerks.ScoutedTags(map.Points.Select(point => (point.Loop, point.PointTag)), save.HasTag, count);

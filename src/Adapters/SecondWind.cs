@@ -43,7 +43,7 @@ internal static class SecondWind
     {
         try
         {
-            int uses = Perks.Whole("second-wind");
+            int uses = Perks.Whole(NlpEffect.SecondWind);
             // With no uses configured, or nothing to restore Vitality with, the game's own death
             // runs.
             if (uses <= 0 || __instance == null || _setVitality == null)
@@ -64,7 +64,7 @@ internal static class SecondWind
                     battle.IsGameOver, vitality, uses, spent))
                 return true;
 
-            float restored = LoopPerks.VitalityAfterSecondWind(Perks.Share("second-wind"));
+            float restored = LoopPerks.VitalityAfterSecondWind(Perks.Share(NlpEffect.SecondWind));
             _setVitality.Invoke(attributes, new object[] { Vitality, restored, true });
             // The use is counted only after Vitality was set, so a failed set spends nothing.
             GameCounter.SetCounter(UsesSpentKey, spent + 1);

@@ -30,7 +30,7 @@ internal static class Tinkerer
     {
         try
         {
-            double chance = Perks.Share("tinkerer");
+            double chance = Perks.Share(NlpEffect.Tinkerer);
             if (chance <= 0 || __result == null) return;
             if (LoopPerks.TinkererPick(__result.Count, chance, Dice.NextDouble(), Dice.NextDouble()) is not { } slot) return;
             var material = __result[slot];
