@@ -15,7 +15,7 @@ namespace NewLoopPlus;
 
 [BepInPlugin(Guid, "New Loop Plus", Version)]
 [BepInDependency(ToolkitGuid, ToolkitVersion)]
-[BepInDependency("com.dev.survivallog.windpower", BepInDependency.DependencyFlags.SoftDependency)]
+[BepInDependency(WindLink.Guid, BepInDependency.DependencyFlags.SoftDependency)]
 public sealed partial class Plugin : BasePlugin
 {
     internal const string Guid = "com.dev.survivallog.newloopplus";
@@ -90,7 +90,7 @@ public sealed partial class Plugin : BasePlugin
     {
         // Wind Power is a soft dependency. When it is not loaded, nothing is linked and the wind
         // talents are left out.
-        if (!IL2CPPChainloader.Instance.Plugins.ContainsKey("com.dev.survivallog.windpower")) return false;
+        if (!IL2CPPChainloader.Instance.Plugins.ContainsKey(WindLink.Guid)) return false;
         try
         {
             // A false result is logged as Wind Power being too old. Any exception is caught so a

@@ -39,7 +39,7 @@ internal sealed class PerkTables
         _nextCheckAt = now + CheckSeconds;
         // Fed on every check, before the offered test, so it runs even when no loop perk is
         // offered.
-        LoanTierHooks.Use(Perks.Level(1011));
+        LoanTierHooks.Use(Perks.Level(LoanTierHooks.TalentId));
         // Once amounts have been applied, checks go on with nothing offered, so a withdrawn perk
         // is rescaled with zero amounts.
         if (!IsAnyOffered() && _amounts == default) return;

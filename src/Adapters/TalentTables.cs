@@ -18,7 +18,6 @@ sealed class TalentTables
 {
     private const float CheckSeconds = 1f;
     private const string ScriptPrefix = "Buff/";
-    private const int MentalToughnessTalentId = 2010;
 
     private readonly TalentFile _file;
     private readonly TalentsTab _tab;
@@ -134,7 +133,7 @@ sealed class TalentTables
         MentalToughnessUses.Buffs.Clear();
         foreach (Config_Talent talent in talents.Values)
         {
-            if (talent != null && talent._TalentID_k__BackingField == MentalToughnessTalentId)
+            if (talent != null && talent._TalentID_k__BackingField == MentalToughnessUses.TalentId)
             {
                 MentalToughnessUses.Buffs.Add(talent._BuffID_k__BackingField);
             }
@@ -163,7 +162,7 @@ sealed class TalentTables
             }
 
             row._EndlessMode_k__BackingField = 0;
-            Claims.Wrote("com.dev.survivallog.newloopplus", nameof(Config_Talent), row._ID_k__BackingField, "EndlessMode", 0);
+            Claims.Wrote(Plugin.Guid, nameof(Config_Talent), row._ID_k__BackingField, "EndlessMode", 0);
             changed++;
         }
 
