@@ -166,7 +166,7 @@ public sealed partial class Plugin : BasePlugin
     ConfigEntry<int> BindStartingBonus() => Config.Bind("Loop", "StartingBonus", 0,
         new ConfigDescription(
             "Extra Planning Points paid at the start of each new loop, as the loop reward screen opens after a run, so they can be spent there. 0 pays none.\n每次开始新轮回时额外获得的信念点，在一局结束后打开轮回奖励界面时发放，可以当场使用。0 为不发放。",
-            new AcceptableValueRange<int>(0, 100000)));
+            new AcceptableValueRange<int>(0, StartingBonus.Max)));
 
     /// <summary>
     /// Watched live and passed to UninstallPrep.Set. The removal itself runs from

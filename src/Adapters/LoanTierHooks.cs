@@ -31,7 +31,7 @@ static class LoanTierHooks
         Owned = owned;
         // Owned is updated on every call, so after the first patch the hooks read the current
         // save's level.
-        if (_hooks is null || owned <= 3 || _hooked)
+        if (_hooks is null || owned <= PerkSettings.PhoneLoanLevels || _hooked)
         {
             return;
         }
@@ -54,14 +54,14 @@ static class LoanTierHooks
     private static void AfterTierBonus(int __0, ref int __result)
     {
         // Tiers outside 4 to 6, and levels of 3 or less, keep the game's value.
-        if (Owned <= 3 || __0 < 4 || __0 > 6)
+        if (Owned <= PerkSettings.PhoneLoanLevels || __0 < 4 || __0 > 6)
         {
             return;
         }
         var configs = GameSingleton.Existing<ConfigManager>();
         // The tier minus 3, passed through LoanLevel with the owned level, picks the talent level,
         // so tier 5 starts from 2.
-        var talent = configs?.GetTalentConfig(TalentId, PerkSettings.LoanLevel(__0 - 3, Owned));
+        var talent = configs?.GetTalentConfig(TalentId, PerkSettings.LoanLevel(__0 - PerkSettings.PhoneLoanLevels, Owned));
         var buff = talent is not null && talent._BuffID_k__BackingField > 0
             ? configs!.Get_Config_Buff(talent._BuffID_k__BackingField)
             : null;

@@ -78,7 +78,7 @@ internal static class LoopStartBonus
             ? LoopPerks.SafetyNet(lastRun.FaithSettledTotal, floor)
             : 0;
 
-        if (StartingBonus.Due(0, false, _bonus) is { } bonus)
+        if (StartingBonus.Due(StartingBonus.AfterRunMode, false, _bonus) is { } bonus)
             due.Add(new Payment(bonus, "the starting bonus"));
         if (interest > 0) due.Add(new Payment(interest, "Interest", Texts.InterestPaid));
         if (safetyNet > 0)

@@ -36,7 +36,7 @@ public static class PerkSettings
         int cut = Math.Max(0, (int)Math.Round(cutSeconds));
         // The share is clamped to [0, 0.9], so the trip always keeps at least a tenth of its
         // remaining time.
-        double reduction = Math.Min(Math.Max(share, 0), 0.9);
+        double reduction = Math.Min(Math.Max(share, 0), MaxDroneCut);
         if (cut <= 0 && reduction <= 0) return gameSeconds;
         // Trips already at or below the 60-second floor are returned as they are, never raised to
         // 60.
