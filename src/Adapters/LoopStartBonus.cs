@@ -42,7 +42,7 @@ internal static class LoopStartBonus
             // Only an open that begins a fresh run pays. A rollover, fork or outro open returns
             // here with nothing paid.
             if (ac == null || saves == null ||
-                !global::NewLoopPlus.Core.StartingBonus.IsLoopStart(
+                !StartingBonus.IsLoopStart(
                     ac.OpenMode, saves.IsMajorRebirthCommitWindow)) return;
 
             var faith = GameSingleton.Existing<BattleLogicWorld>()?._FaithManager;

@@ -40,7 +40,7 @@ internal sealed class TalentCosts
         // The gate gets the table's pointer, count and a reader for current costs; if it says no
         // sweep is due, no row is touched.
         if (rows == null || rows.Count == 0
-            || !_gate.IsDue((long)rows.Pointer.ToInt64(), rows.Count,
+            || !_gate.IsDue(rows.Pointer.ToInt64(), rows.Count,
                 key => CostOf(rows, key)))
             return;
 
@@ -63,7 +63,7 @@ internal sealed class TalentCosts
             if (_costs.Scaled(key) is { } current && current != _costs.Original(key))
                 changed.Add((key, current));
         }
-        _gate.Swept((long)rows.Pointer.ToInt64(), rows.Count, changed);
+        _gate.Swept(rows.Pointer.ToInt64(), rows.Count, changed);
 
         if (scaled > 0)
             _log($"{scaled} loop reward levels now cost {_multipliers.Overall:0.##}x the game's price, "

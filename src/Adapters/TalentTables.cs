@@ -6,9 +6,6 @@ using ExiledToolkit.Game;
 using GameCore.HotUpdate;
 using Il2CppInterop.Runtime.InteropTypes;
 using NewLoopPlus.Core;
-using Config_Buff = GameCore.HotUpdate.Config_Buff;
-using Config_Effect = GameCore.HotUpdate.Config_Effect;
-using Config_Talent = GameCore.HotUpdate.Config_Talent;
 
 namespace NewLoopPlus.Adapters;
 
@@ -424,7 +421,7 @@ sealed class TalentTables
 
             Config_Buff buff = _buffs[row._BuffID_k__BackingField];
             var level = buff?._EffectConfigId_k__BackingField ?? 0;
-            return buff != null && _effects.ContainsKey(level) && _effects[level] is { } effect ? (level, effect) : ((int, Config_Effect)?)null;
+            return buff != null && _effects.ContainsKey(level) && _effects[level] is { } effect ? (level, effect) : null;
         }
 
         private static string Script(Config_Effect effect)
