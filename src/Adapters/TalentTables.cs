@@ -312,7 +312,7 @@ sealed class TalentTables
 
                 if (Effect(row) is { } found && Script(found.Effect) is { } script && !_firstByScript.ContainsKey(script))
                 {
-                    _firstByScript[script] = new GiveTemplate(found.Level, row._BuffID_k__BackingField);
+                    _firstByScript[script] = new GiveTemplate(found.Id, row._BuffID_k__BackingField);
                 }
             }
 
@@ -344,7 +344,7 @@ sealed class TalentTables
         {
             if (Level(talentId, lv) is { } row && Effect(row) is { } found && Script(found.Effect) == script)
             {
-                return new GiveTemplate(found.Level, row._BuffID_k__BackingField);
+                return new GiveTemplate(found.Id, row._BuffID_k__BackingField);
             }
 
             return _firstByScript.TryGetValue(script, out var fallback) ? fallback : null;
@@ -391,7 +391,7 @@ sealed class TalentTables
             Il2CppSystem.Collections.Generic.Dictionary<string, string> english,
             Il2CppSystem.Collections.Generic.Dictionary<string, string> chinese)
         {
-            Config_Effect effect = Effect(row)?.Item2;
+            Config_Effect effect = Effect(row)?.Effect;
             return new GameLevel(
                 row._Lv_k__BackingField,
                 row._LvUpCost_k__BackingField,
@@ -412,7 +412,7 @@ sealed class TalentTables
         /// The first item is the buff's effect config id. Null when the buff or its effect is
         /// missing or null.
         /// </summary>
-        private (int Level, Config_Effect Effect)? Effect(Config_Talent row)
+        private (int Id, Config_Effect Effect)? Effect(Config_Talent row)
         {
             if (!_buffs.ContainsKey(row._BuffID_k__BackingField))
             {
@@ -420,8 +420,8 @@ sealed class TalentTables
             }
 
             Config_Buff buff = _buffs[row._BuffID_k__BackingField];
-            var level = buff?._EffectConfigId_k__BackingField ?? 0;
-            return buff != null && _effects.ContainsKey(level) && _effects[level] is { } effect ? (level, effect) : null;
+            var id = buff?._EffectConfigId_k__BackingField ?? 0;
+            return buff != null && _effects.ContainsKey(id) && _effects[id] is { } effect ? (id, effect) : null;
         }
 
         private static string Script(Config_Effect effect)
