@@ -53,11 +53,11 @@ internal sealed class DoorWindowReinforcement
 
         AgentManager? agents = GameSingleton.Existing<BattleLogicWorld>()?._AgentManager;
         LeadingRole? leader = agents?.GetLeadingRole();
-        BuffComponent? levels = leader is null
+        BuffComponent? buffs = leader is null
             ? null
             : AgentTools.GetAgentComponent<BuffComponent>(leader);
 
-        if (agents is null || leader is null || levels is null)
+        if (agents is null || leader is null || buffs is null)
         {
             return;
         }
@@ -67,7 +67,7 @@ internal sealed class DoorWindowReinforcement
         {
             // The rule check runs against the leading role's buffs. A group with no pick adds
             // nothing.
-            int? buff = Reinforcement.Pick(group, levels.IsBuffConfigExist);
+            int? buff = Reinforcement.Pick(group, buffs.IsBuffConfigExist);
             if (buff is int chosen)
             {
                 // Each group can add its own buff, so one door can carry one buff per group. The
@@ -101,15 +101,15 @@ internal sealed class DoorWindowReinforcement
         for (int i = 0; pieces != null && i < pieces.Count; i++)
         {
             Furniture? piece = pieces[i];
-            BuffComponent? levels = piece is null || piece.IsDead
+            BuffComponent? buffs = piece is null || piece.IsDead
                 ? null
                 : AgentTools.GetAgentComponent<BuffComponent>(piece);
 
             // This check stops a buff being added again on every Tick, and it makes the count hold
             // only new additions.
-            if (levels != null && !levels.IsBuffConfigExist(buff))
+            if (buffs != null && !buffs.IsBuffConfigExist(buff))
             {
-                levels.AddBuff(releaserId, buff);
+                buffs.AddBuff(releaserId, buff);
                 applied++;
             }
         }
