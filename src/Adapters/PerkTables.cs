@@ -87,9 +87,9 @@ internal sealed class PerkTables
             GameCache.Next<int>(GameKey._GlobalSetting_CookingQuality_FreshBonus, bonus) is { } freshNow)
             GameKey._GlobalSetting_CookingQuality_FreshBonus = freshNow;
 
-        int? attempt = Whole(config, GameKey.Key_GlobalSetting_CookingQuality_ExactMatchBonus,
+        int? exactMatch = Whole(config, GameKey.Key_GlobalSetting_CookingQuality_ExactMatchBonus,
                              "an exact recipe now adds {0} cooking quality (game: {1})");
-        if (attempt is { } match &&
+        if (exactMatch is { } match &&
             GameCache.Next<int>(GameKey._GlobalSetting_CookingQuality_ExactMatchBonus, match) is { } matchNow)
             GameKey._GlobalSetting_CookingQuality_ExactMatchBonus = matchNow;
 
@@ -107,18 +107,17 @@ internal sealed class PerkTables
 
         VehiclePrices(config);
 
-        float? stakes = MultiPot(config);
-        if (stakes is { } cooking &&
-            GameCache.Next<float>(GameKey._GlobalSetting_CookingMultiPot_UnlockLevel, cooking) is { } unlockNow)
+        float? multiPot = MultiPot(config);
+        if (multiPot is { } unlockLevel &&
+            GameCache.Next<float>(GameKey._GlobalSetting_CookingMultiPot_UnlockLevel, unlockLevel) is { } unlockNow)
             GameKey._GlobalSetting_CookingMultiPot_UnlockLevel = unlockNow;
     }
 
     /// <summary>Scales one setting's Params1. Returns what the key now holds, null when the key is missing.</summary>
     private int? Whole(ConfigManager config, string key, string written)
     {
-        // The whole global setting table; Params1 is picked from the row below.
-        var params1 = config._Config_GlobalSetting_Dict;
-        if (key == null || params1 == null || !params1.TryGetValue(key, out var row) || row == null) return null;
+        var settings = config._Config_GlobalSetting_Dict;
+        if (key == null || settings == null || !settings.TryGetValue(key, out var row) || row == null) return null;
 
         // Only a value from Next is written back, reported and logged; without one the row stays
         // as it is.
@@ -138,8 +137,8 @@ internal sealed class PerkTables
     private float? MultiPot(ConfigManager config)
     {
         string key = GameKey.Key_GlobalSetting_CookingMultiPot_UnlockLevel;
-        var params2 = config._Config_GlobalSetting_Dict;
-        if (key == null || params2 == null || !params2.TryGetValue(key, out var row) || row == null) return null;
+        var settings = config._Config_GlobalSetting_Dict;
+        if (key == null || settings == null || !settings.TryGetValue(key, out var row) || row == null) return null;
 
         if (_multiPot.Next(key, row._Params2_k__BackingField) is { } level)
         {
