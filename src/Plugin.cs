@@ -44,16 +44,16 @@ public sealed partial class Plugin : BasePlugin
     {
         var log = new ModLog(Log, LogFileName);
         var patcher = new PatchKit(new HarmonyLib.Harmony(Guid), log.Write, 1);
-        var portal = new WebPage(log.Write);
+        var page = new WebPage(log.Write);
         var talentsPath = Path.Combine(Paths.ConfigPath, TalentsFileName);
-        var talentsTab = new TalentsTab(talentsPath, portal, log.Write);
+        var talentsTab = new TalentsTab(talentsPath, page, log.Write);
         log.Write("===== New Loop Plus " + Version + " started");
         CompanionBuffs.Apply(patcher);
         DroneReturnShow.Apply(patcher);
         EndRunTicker.Messages = PageInbox.Listen("slmod|newloopplus|");
-        EndRunTicker.Page = portal;
+        EndRunTicker.Page = page;
         EndRunTicker.Talents = talentsTab;
-        var endRun = new EndRun(new GameRun(log.Write), portal, log.Write);
+        var endRun = new EndRun(new GameRun(log.Write), page, log.Write);
         EndRunTicker.Flow = endRun;
         EndRunTicker.Log = log.Write;
         // EndRunTicker reads the static fields assigned above, so they are all in place before the
