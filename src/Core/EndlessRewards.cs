@@ -74,7 +74,7 @@ public static class EndlessRewards
     public static int CrisisPoints(int survivedBefore, int survivedAfter, float ratio)
     {
         // No new survivals, or a count that went down, pays nothing.
-        var touched = survivedAfter - survivedBefore;
-        return touched > 0 ? touched * Points(ratio) : 0;
+        var survived = survivedAfter - survivedBefore;
+        return survived > 0 ? survived * Points(ratio) : 0;
     }
 }
