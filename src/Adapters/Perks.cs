@@ -9,7 +9,7 @@ using NewLoopPlus.Core;
 
 namespace NewLoopPlus.Adapters;
 
-/// <summary>Talent facts the game owns, and the level the viewer bought; all read live.</summary>
+/// <summary>Talent facts the game owns, and the level the player bought; all read live.</summary>
 internal static class Perks
 {
     /// <summary>
@@ -35,7 +35,7 @@ internal static class Perks
         return NlpPerks.Value(_grants, talentId => owned.ContainsKey(talentId) ? owned[talentId] : 0, effect, field);
     }
 
-    /// <summary>The level this viewer has bought of a talent the game offered us, else 0.</summary>
+    /// <summary>The level the player has bought of a talent, else 0.</summary>
     public static int Level(int talentId)
     {
         var owned = GameSingleton.Existing<GameSaveManager>()?.gameSave?.TalentData?.TalentLevelMap;

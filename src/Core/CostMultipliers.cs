@@ -6,9 +6,7 @@ namespace NewLoopPlus.Core;
 /// <summary>
 /// 天赋花费的倍率。
 ///
-/// 设计说明:cost 是持久操作——附加到 PlayerClan.buffCosts 后整局长驻。
-/// 因此会改动倍率的瞬间必须强制结算,
-/// 否则花费会一直停留在过去的取值上。
+/// 设计说明:倍率只在启动时读一次,TalentCosts 每秒把它套到游戏天赋行的 LvUpCost 上。
 /// </summary>
 /// <param name="Overall">总倍率,用于没有单独倍率的天赋。</param>
 /// <param name="PerTalent">按天赋 id 的倍率,没有的一律按 <paramref name="Overall"/> 计。</param>

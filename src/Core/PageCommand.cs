@@ -1,6 +1,6 @@
 namespace NewLoopPlus.Core;
 
-/// <summary>Everything the talents page and the response menu send to the mod
+/// <summary>Everything the talents page and the End Run part of the page send to the mod
 /// through messages carrying <see cref="Prefix"/>.</summary>
 public abstract record PageCommand
 {
@@ -41,22 +41,22 @@ public abstract record PageCommand
         };
     }
 
-    /// <summary>The talents page asking for its levels.</summary>
+    /// <summary>The talents page asking for its data.</summary>
     public sealed record TalentsLoad : PageCommand;
 
-    /// <summary>The talents page carrying its levels in one go.</summary>
+    /// <summary>The talents page saving the file it carries.</summary>
     public sealed record TalentsSave(string Json) : PageCommand;
 
-    /// <summary>The response menu being built.</summary>
+    /// <summary>The End Run button being pressed.</summary>
     public sealed record Ask : PageCommand;
 
-    /// <summary>The response menu closing.</summary>
+    /// <summary>The end of the run being confirmed.</summary>
     public sealed record End : PageCommand;
 
-    /// <summary>The response menu reporting that its own script is running.</summary>
+    /// <summary>The page reporting that its End Run script is running.</summary>
     public sealed record Ready : PageCommand;
 
-    /// <summary>The response menu reporting that it found no script behind its dialog.</summary>
+    /// <summary>The page reporting that it has lost the mod's script.</summary>
     public sealed record NoScript : PageCommand;
 
     /// <summary>

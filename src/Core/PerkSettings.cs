@@ -12,7 +12,7 @@ public static class PerkSettings
     /// <summary>缩短之后的最短时长(秒)。</summary>
     public const int ShortestTripSeconds = 60;
 
-    /// <summary>事件折扣的上限。</summary>
+    /// <summary>无人机往返按占比缩短的上限。</summary>
     public const double MaxDroneCut = 0.9;
 
     /// <summary>载具减价的上限。</summary>

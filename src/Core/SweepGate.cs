@@ -2,8 +2,7 @@ namespace NewLoopPlus.Core;
 
 /// <summary>
 /// 记住上次扫过什么，下次只在变过时才扫。
-/// 记在类上、商城块反复进出也一样只记一份，和界面之外的状态区分开，测试才够得着。
-/// 赢率块不用这个：它要的是比每帧严格少的频度，记”上次”会把”每帧”原样留下。
+/// 变过指：换了一张表、行数变了，或记下的几行不再是上次写下的值。
 /// </summary>
 public sealed class SweepGate<TKey, TValue> where TValue : struct, IEquatable<TValue>
 {
@@ -21,8 +20,8 @@ public sealed class SweepGate<TKey, TValue> where TValue : struct, IEquatable<TV
         || _watched.Any(row => read(row.Key) is not { } value || !value.Equals(row.Value));
 
     /// <summary>
-    /// 把剔除后的最终列表交给它，Harmony 的 prefix 拿不到这份列表，得从外面传进来。
-    /// 被剔除的人此后再改称号，下次扫会补回来。
+    /// 把这次扫完后与游戏原值不同的行交给它，它记下其中至多 WatchCount 行。
+    /// 这些行此后被游戏改回，下次扫会补回来。
     /// </summary>
     public void Swept(long table, int count, IEnumerable<(TKey Key, TValue Value)> changed)
     {
@@ -35,6 +34,6 @@ public sealed class SweepGate<TKey, TValue> where TValue : struct, IEquatable<TV
             : Enumerable.Range(0, WatchCount).Select(i => rows[i * (rows.Count - 1) / (WatchCount - 1)]).ToList();
     }
 
-    /// <summary>排序变了表没换，得显式弃，否则插回去的那个人永远不会显示。</summary>
+    /// <summary>忘掉上次扫过什么，下次 IsDue 一定为真。</summary>
     public void Forget() => _swept = null;
 }

@@ -8,7 +8,7 @@ namespace NewLoopPlus.Core;
 public sealed record TextEntry(string Key, string En, string Zh);
 
 /// <summary>
-/// A merit's grant for one effect: the effect key, the merit's own talent id and the field groups
+/// A talent's grant for one effect: the effect key, the talent's own id and the field groups
 /// per tier (outer = tier index).
 /// </summary>
 public sealed record NlpGrant(
