@@ -8,7 +8,7 @@ using Xunit;
 
 namespace NewLoopPlus.Tests;
 
-/// <summary>The jobs the first commit's hooks and tickers do, each through Plugin.Load.</summary>
+/// <summary>The jobs the mod's hooks and tickers do, each through Plugin.Load.</summary>
 public class HookedJobsTests
 {
     private static ConfigManager Config => TestGame.Game.Config;
