@@ -6,7 +6,7 @@ namespace NewLoopPlus.Adapters;
 
 // the game's talent tree keeps its own price list for loop rewards
 // (Config_Talent rows with _Type_k__BackingField == 1). Once a second each such
-// row's LvUpCost is given the shop's multipliers, so the game's own reads of the
+// row's LvUpCost is given the cost multipliers, so the game's own reads of the
 // field charge the scaled price. The row and talent codes are never changed.
 internal sealed class TalentCosts
 {
